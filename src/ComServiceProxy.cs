@@ -47,8 +47,8 @@ namespace KactusComBridge
 
         private void InicializaServer()
         {
-            // Builds a fresh channel from the saved endpoint values; the faulted channel is
-            // replaced, not closed.
+            // Aborts the failed channel and builds a fresh one from the saved endpoint values.
+            ((IClientChannel)com).Abort();
             Set_Appserver(g_valueA, g_valueB);
             
             // Reuses the login data saved by the last ProgramLogin call, so a reconnect before any
@@ -97,25 +97,17 @@ namespace KactusComBridge
                 // Service faults carry a readable message, so only that text reaches the client.
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException e)
             {
-                // Reconnect and retry once. An exception from the retry is not caught here and
-                // goes straight to the caller.
+                // Reconnect, but do not send the delta again: the server may already have applied
+                // it before the connection failed.
                 InicializaServer();
-                object Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (Result == null)
-                    return DBNull.Value;
-                else
-                    return Result;
+                throw new COMException(e.GetType().FullName + this.Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 InicializaServer();
-                object Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (Result == null)
-                    return DBNull.Value;
-                else
-                    return Result;
+                throw new COMException(e.GetType().FullName + this.Message);
             }
             catch (Exception ex)
             {
@@ -541,21 +533,17 @@ namespace KactusComBridge
             {
                 throw new COMException(fe.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException e)
             {
-                // The statement is sent again after logging back in. If the first attempt reached
-                // the server before the connection failed, it may run twice.
+                // Reconnect, but do not send the statement again: the server may already have run
+                // it before the connection failed.
                 InicializaServer();
-                int resultado = com.EjecutarSQL((object[])pDataIN, out object[] pOutget, out pStError);
-                pDataOUT = pOutget;
-                return resultado;
+                throw new COMException(e.GetType().FullName + "  " + this.Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 InicializaServer();
-                int resultado = com.EjecutarSQL((object[])pDataIN, out object[] pOutget, out pStError);
-                pDataOUT = pOutget;
-                return resultado;
+                throw new COMException(e.GetType().FullName + "  " + this.Message);
             }
             catch (Exception e)
             {

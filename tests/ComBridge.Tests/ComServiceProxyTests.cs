@@ -193,19 +193,27 @@ namespace ComBridge.Tests
         }
 
         [Fact]
-        public void DroppedConnection_ReconnectsAndLogsInAgain()
+        public void DroppedConnection_ReconnectsAndLogsInAgain_WithoutResendingUpdatesOrSql()
         {
             Login("ana");
             object ownerData = null, parameters = "";
-            foreach (var call in new Func<object>[] {
-                () => proxy.AS_GetRecords("EMPLEADOS", -1, out int recsOut, 0, "", ref parameters, ref ownerData),
-                () => proxy.EjecutarSQL(new object[] { "SELECT 1" }, out object dataOut, out string sqlError) })
+            host.Abort();
+            host = AppServer.AppServer.Host(port, "EMPLEADOS");
+            Assert.NotNull(proxy.AS_GetRecords("EMPLEADOS", -1, out int recsOut, 0, "", ref parameters, ref ownerData));
+            // Updates and SQL may already have run when the connection drops, so they fail rather
+            // than run again, and the next call goes through the new session.
+            foreach (var call in new Action[] {
+                () => proxy.AS_ApplyUpdates("EMPLEADOS", "delta", 0, out int errorCount, ref ownerData),
+                () => proxy.EjecutarSQL(new object[] { "UPDATE" }, out object dataOut, out string sqlError) })
             {
                 host.Abort();
                 host = AppServer.AppServer.Host(port, "EMPLEADOS");
-                Assert.NotNull(call());
+                Assert.Throws<COMException>(call);
+                Assert.Equal("EMPLEADOS", proxy.AS_GetProviderNames());
             }
-            Assert.Equal(3, printed.ToString().Split(new[] { "ProgramLogin([\"ana\"])" }, StringSplitOptions.None).Length - 1);
+            Assert.Equal(4, printed.ToString().Split(new[] { "ProgramLogin([\"ana\"])" }, StringSplitOptions.None).Length - 1);
+            Assert.DoesNotContain("AS_ApplyUpdates(", printed.ToString());
+            Assert.DoesNotContain("EjecutarSQL(", printed.ToString());
         }
 
         [Fact]
