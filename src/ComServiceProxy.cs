@@ -34,8 +34,8 @@ namespace KactusComBridge
         /// <summary>
         /// Endpoint values kept so the channel can be rebuilt with the same arguments.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         /// <summary>
         /// Shown to the user when a call fails on a timeout or lost connection and is not retried.
         /// </summary>
@@ -49,7 +49,7 @@ namespace KactusComBridge
         {
             // Aborts the failed channel and builds a fresh one from the saved endpoint values.
             ((IClientChannel)com).Abort();
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             
             // Reuses the login data saved by the last ProgramLogin call, so a reconnect before any
             // login sends null. A result of 1 is treated as failure and surfaced with the server's
@@ -58,12 +58,12 @@ namespace KactusComBridge
                 throw new COMException(g_Txterror);
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
             // Stored before the channel is built so a later reconnect uses the values given here.
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = (new ServiceWrapper<IServiceChannelContract>(valueA, valueB)).Channel;
+            g_host = host;
+            g_port = port;
+            com = (new ServiceWrapper<IServiceChannelContract>(host, port)).Channel;
         }
 
         public void Dispose()

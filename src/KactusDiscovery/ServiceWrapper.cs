@@ -13,12 +13,12 @@ namespace KactusDiscovery
         public T Channel { get; private set; }
 
         /// <summary>
-        /// valueA is the application server's host name, valueB its TCP port.
+        /// Connects to the application server's host name and TCP port.
         /// </summary>
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/"));
+                new EndpointAddress("net.tcp://" + host + ":" + port + "/"));
             Channel = factory.CreateChannel();
         }
     }
