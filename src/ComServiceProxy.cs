@@ -74,7 +74,7 @@ namespace KactusComBridge
                 if (((IClientChannel)com).State == CommunicationState.Faulted)
                     ((IClientChannel)com).Abort();
                 else
-                    ((ICommunicationObject)(IClientChannel)com).Close();
+                    ((IClientChannel)com).Close();
             }
         }
 
@@ -475,8 +475,7 @@ namespace KactusComBridge
         {
             try
             {
-                int ret = com.GenerarRMT((object[])pDataIN);
-                return (ret);
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException e)
             {
