@@ -39,7 +39,7 @@ namespace KactusComBridge
         /// <summary>
         /// Shown to the user when a call fails on a timeout or lost connection and is not retried.
         /// </summary>
-        readonly string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        readonly string InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public ComServiceProxy()
         {
@@ -102,12 +102,12 @@ namespace KactusComBridge
                 // Reconnect, but do not send the delta again: the server may already have applied
                 // it before the connection failed.
                 InicializaServer();
-                throw new COMException(e.GetType().FullName + this.Message);
+                throw new COMException(e.GetType().FullName + this.InactivityMessage);
             }
             catch (TimeoutException e)
             {
                 InicializaServer();
-                throw new COMException(e.GetType().FullName + this.Message);
+                throw new COMException(e.GetType().FullName + this.InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -205,7 +205,7 @@ namespace KactusComBridge
             {
                 // Unlike a dropped connection, a timeout here is not retried; the client sees the
                 // inactivity message.
-                throw new COMException(e.GetType().FullName + this.Message);
+                throw new COMException(e.GetType().FullName + this.InactivityMessage);
             }
             catch (Exception e)
             {
@@ -230,7 +230,7 @@ namespace KactusComBridge
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + this.Message);
+                throw new COMException(e.GetType().FullName + this.InactivityMessage);
             }
             catch (Exception e)
             {
@@ -255,7 +255,7 @@ namespace KactusComBridge
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + this.Message);
+                throw new COMException(e.GetType().FullName + this.InactivityMessage);
             }
             catch (Exception e)
             {
@@ -280,7 +280,7 @@ namespace KactusComBridge
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + this.Message);
+                throw new COMException(e.GetType().FullName + this.InactivityMessage);
             }
             catch (Exception e)
             {
@@ -307,7 +307,7 @@ namespace KactusComBridge
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + this.Message);
+                throw new COMException(e.GetType().FullName + this.InactivityMessage);
             }
             catch (Exception e)
             {
@@ -378,11 +378,11 @@ namespace KactusComBridge
             {
                 // Generic and the calls below do not reconnect; any transport failure reaches the
                 // client as the inactivity message.
-                throw new COMException(e.GetType().FullName + this.Message);
+                throw new COMException(e.GetType().FullName + this.InactivityMessage);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + this.Message);
+                throw new COMException(e.GetType().FullName + this.InactivityMessage);
             }
             catch (Exception e)
             {
@@ -403,11 +403,11 @@ namespace KactusComBridge
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + this.Message);
+                throw new COMException(e.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + this.Message);
+                throw new COMException(e.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (Exception e)
             {
@@ -429,11 +429,11 @@ namespace KactusComBridge
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + this.Message);
+                throw new COMException(e.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + this.Message);
+                throw new COMException(e.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (Exception e)
             {
@@ -456,11 +456,11 @@ namespace KactusComBridge
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + this.Message);
+                throw new COMException(e.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + this.Message);
+                throw new COMException(e.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (Exception e)
             {
@@ -483,11 +483,11 @@ namespace KactusComBridge
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + this.Message);
+                throw new COMException(e.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + this.Message);
+                throw new COMException(e.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (Exception e)
             {
@@ -507,11 +507,11 @@ namespace KactusComBridge
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + this.Message);
+                throw new COMException(e.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + this.Message);
+                throw new COMException(e.GetType().FullName + "  " + this.InactivityMessage);
             }
 
             catch (Exception e)
@@ -537,12 +537,12 @@ namespace KactusComBridge
                 // Reconnect, but do not send the statement again: the server may already have run
                 // it before the connection failed.
                 InicializaServer();
-                throw new COMException(e.GetType().FullName + "  " + this.Message);
+                throw new COMException(e.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (TimeoutException e)
             {
                 InicializaServer();
-                throw new COMException(e.GetType().FullName + "  " + this.Message);
+                throw new COMException(e.GetType().FullName + "  " + this.InactivityMessage);
             }
             catch (Exception e)
             {
